@@ -1,0 +1,7 @@
+namespace galneLin
+{
+    public class RestAPICertificateInit
+    {
+        
+    }
+}
