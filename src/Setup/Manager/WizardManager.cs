@@ -30,6 +30,11 @@ namespace Setup.Manager
             if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(PropertyName));
         }
 
+        public void OnClose()
+        {
+            if (Closed != null) Closed(this, EventArgs.Empty);
+        }
+
         #endregion
 
         #region  Property
