@@ -1,5 +1,3 @@
-using Setup.Common;
-
 namespace Setup.Common.Tests
 {
     public class ExtensionsTests
