@@ -110,7 +110,10 @@ namespace Setup.Manager
                 foreach (String Filename in FilesName)
                 {
                     DetailStep = Filename;
-                    await DownSetupResource(Filename, Path.Combine(SetupData.Instance.ProgramInstallTempPath, Filename));
+                    if (await DownSetupResource(Filename, Path.Combine(SetupData.Instance.ProgramInstallTempPath, Filename)) == false)
+                    {
+                        throw new Exception("설치 파일을 다운로드하지 못하였습니다: " + Filename);
+                    }
                     ProgressCurrentVal++;
                 }
 
@@ -139,7 +142,10 @@ namespace Setup.Manager
                     throw new Exception("Launcer 추출중 오류가 발생하였습니다.");
                 }
 
-                await FileUnZipAsync(Path.Combine(SetupData.Instance.ProgramInstallTempPath, LauncherName), SetupData.Instance.ProgramInstallPath);
+                if (await FileUnZipAsync(Path.Combine(SetupData.Instance.ProgramInstallTempPath, LauncherName), SetupData.Instance.ProgramInstallPath) == false)
+                {
+                    throw new Exception("Launcher 압축 해제중 오류가 발생하였습니다.");
+                }
                 if (File.Exists(Path.Combine(SetupData.Instance.ProgramInstallTempPath, LauncherName)))
                 {
                     File.Delete(Path.Combine(SetupData.Instance.ProgramInstallTempPath, LauncherName));
@@ -276,12 +282,14 @@ namespace Setup.Manager
             }
             catch
             {
+                throw;
             }
         }
 
         private bool Find(byte[] Srouce, byte[] FindBytes, int SourceIndex)
         {
             var _ReturnValue = true;
+            if (SourceIndex + FindBytes.Length > Srouce.Length) throw new Exception("Launcher 설정 위치를 찾을 수 없습니다.");
             for (int i = 0; i < FindBytes.Length; i++)
             {
                 if (Srouce[SourceIndex + i] != FindBytes[i])
@@ -429,12 +437,13 @@ namespace Setup.Manager
                         this.ProgressCurrentVal++;
                         this.DetailStep = destinationPath;
 
-                        if (entry.Length == 0)
+                        if (Path.GetFileName(destinationPath).Length == 0)
                         {
                             if (Directory.Exists(destinationPath) == false) Directory.CreateDirectory(destinationPath);
                         }
                         else
                         {
+                            Directory.CreateDirectory(Path.GetDirectoryName(destinationPath)!);
                             entry.ExtractToFile(destinationPath, true);
                         }
                     }
