@@ -59,7 +59,7 @@ namespace Setup.Manager
         {
             AsyncStateObject _ResultState = new AsyncStateObject();
 
-            SetupSequence = SetupSequence.Step1; //Setp1 (Download) = 다운로드
+            SetupSequence = SetupSequence.Step1; //Step1 (Download) = 다운로드
             _ResultState = await DownloadNewSetupFiles();
             if (_ResultState.IsSuccess == false)
             {
@@ -155,7 +155,7 @@ namespace Setup.Manager
 
                 DetailStep = "설정 파일을 업데이트 중입니다.";
 
-                MakeShourtcut();
+                MakeShortcut();
                 _ReturnObject.IsSuccess = true;
 
                 return _ReturnObject;
@@ -173,9 +173,9 @@ namespace Setup.Manager
         {
             try
             {
-                string _ExecutFullFilename = Path.Combine(SetupData.Instance.ProgramInstallPath, LauncherExecName);
-                var _ExecFileInfo = new FileInfo(_ExecutFullFilename);
-                string _ExecuteDllFilename = _ExecutFullFilename.Replace(_ExecFileInfo.Extension, ".dll");
+                string _ExecuteFullFilename = Path.Combine(SetupData.Instance.ProgramInstallPath, LauncherExecName);
+                var _ExecFileInfo = new FileInfo(_ExecuteFullFilename);
+                string _ExecuteDllFilename = _ExecuteFullFilename.Replace(_ExecFileInfo.Extension, ".dll");
 
                 FileStream? _LauncherSrcStream = new FileStream(_ExecuteDllFilename, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
                 BinaryReader? _LauncherSrcReader = new BinaryReader(_LauncherSrcStream, System.Text.Encoding.UTF8);
@@ -286,13 +286,13 @@ namespace Setup.Manager
             }
         }
 
-        private bool Find(byte[] Srouce, byte[] FindBytes, int SourceIndex)
+        private bool Find(byte[] Source, byte[] FindBytes, int SourceIndex)
         {
             var _ReturnValue = true;
-            if (SourceIndex + FindBytes.Length > Srouce.Length) throw new Exception("Launcher 설정 위치를 찾을 수 없습니다.");
+            if (SourceIndex + FindBytes.Length > Source.Length) throw new Exception("Launcher 설정 위치를 찾을 수 없습니다.");
             for (int i = 0; i < FindBytes.Length; i++)
             {
-                if (Srouce[SourceIndex + i] != FindBytes[i])
+                if (Source[SourceIndex + i] != FindBytes[i])
                 {
                     _ReturnValue = false;
                     break;
@@ -327,7 +327,7 @@ namespace Setup.Manager
             }
         }
 
-        private void MakeShourtcut()
+        private void MakeShortcut()
         {
             using var reader = new BinaryReader(Application.GetResourceStream(new Uri("/galneLin.Installer;component/Resources/Interop.IWshRuntimeLibrary.dll", UriKind.Relative)).Stream);
 
