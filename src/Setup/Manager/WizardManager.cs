@@ -18,7 +18,7 @@ namespace Setup.Manager
         private Grid? _Parent = null;
         private static WizardManager? _Instance=null;
 
-        Hashtable ht = new Hashtable();
+        Hashtable _Pages = new Hashtable();
         #endregion
 
         #region Event
@@ -138,10 +138,10 @@ namespace Setup.Manager
         #region  Interface
         internal void LoadPage()
         {
-            if(Step == InstallStep.Step1) ht.Add(InstallStep.Step1, new Setup.Wizard.Step1());
+            if(Step == InstallStep.Step1) _Pages.Add(InstallStep.Step1, new Setup.Wizard.Step1());
 
             Parent?.Children.Clear();
-            Parent?.Children.Add((Grid)ht[InstallStep.Step1]!);
+            Parent?.Children.Add((Grid)_Pages[InstallStep.Step1]!);
         }
 
         public void SetParentControl(Grid c)
@@ -161,20 +161,20 @@ namespace Setup.Manager
             _Step++;
             Step = (InstallStep)_Step;
 
-            if (ht[Step] == null)
+            if (_Pages[Step] == null)
             {
                 switch (Step)
                 {
-                    case InstallStep.Step1: ht.Add(InstallStep.Step1, new Setup.Wizard.Step1()); break;
-                    case InstallStep.Step2: ht.Add(InstallStep.Step2, new Setup.Wizard.Step2()); break;
-                    case InstallStep.Step3: ht.Add(InstallStep.Step3, new Setup.Wizard.Step3()); break;
-                    case InstallStep.Step4: ht.Add(InstallStep.Step4, new Setup.Wizard.Step4()); break;
+                    case InstallStep.Step1: _Pages.Add(InstallStep.Step1, new Setup.Wizard.Step1()); break;
+                    case InstallStep.Step2: _Pages.Add(InstallStep.Step2, new Setup.Wizard.Step2()); break;
+                    case InstallStep.Step3: _Pages.Add(InstallStep.Step3, new Setup.Wizard.Step3()); break;
+                    case InstallStep.Step4: _Pages.Add(InstallStep.Step4, new Setup.Wizard.Step4()); break;
                     default: break;
                 }
             }
 
             Parent?.Children.Clear();
-            Parent?.Children.Add((Grid)ht[Step]!);
+            Parent?.Children.Add((Grid)_Pages[Step]!);
         }
 
         public void PrevPage()
@@ -184,7 +184,7 @@ namespace Setup.Manager
             Step = (InstallStep)_Step;
 
             Parent?.Children.Clear();
-            Parent?.Children.Add((Grid)ht[Step]!);
+            Parent?.Children.Add((Grid)_Pages[Step]!);
 
         }
         #endregion
