@@ -11,8 +11,7 @@ namespace Setup.Common
                 String _url = String.Format("{0}/api/Installer/SiteInfo", SystemVariable.BaseURL);
                 using (var _Client = HttpClientFactory.CreateHttpClient())
                 {
-                    var _Result = _Client.GetFromJsonAsync<SiteInfo>(_url).Result ?? new SiteInfo();
-                    return _Result;
+                    return _Client.GetFromJsonAsync<SiteInfo>(_url).Result ?? new SiteInfo();
                 }
             }
             catch

@@ -157,9 +157,7 @@ namespace Setup.Manager
                 return;
             }
 
-            int _Step = (int)Step;
-            _Step++;
-            Step = (InstallStep)_Step;
+            Step++;
 
             if (_Pages[Step] == null)
             {
@@ -179,9 +177,7 @@ namespace Setup.Manager
 
         public void PrevPage()
         {
-            int _Step = (int)Step;
-            _Step--;
-            Step = (InstallStep)_Step;
+            Step--;
 
             Parent?.Children.Clear();
             Parent?.Children.Add((Grid)_Pages[Step]!);
